@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 using Moonlit.Boot;
 
@@ -62,9 +63,10 @@ public static class ApplicationBuilderExtensions
 
         var logger = builder.CreateLogger();
 
-        // The provider is created with dispose set to true, so disposing it also disposes this
-        // logger.
-        loggingBuilder.AddProvider(new MoonlitSerilogLoggerProvider(logger, true));
+        // The provider is created by the container, which disposes it, and with dispose set to true
+        // that also disposes this logger.
+        loggingBuilder.Services.TryAddEnumerable(ServiceDescriptor.Singleton<ILoggerProvider, MoonlitSerilogLoggerProvider>(
+            _ => new MoonlitSerilogLoggerProvider(logger, true)));
 
         return loggingBuilder;
     }
