@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 using Moonlit.Boot;
 
@@ -65,8 +64,7 @@ public static class ApplicationBuilderExtensions
 
         // The provider is created by the container, which disposes it, and with dispose set to true
         // that also disposes this logger.
-        loggingBuilder.Services.TryAddEnumerable(ServiceDescriptor.Singleton<ILoggerProvider, MoonlitSerilogLoggerProvider>(
-            _ => new MoonlitSerilogLoggerProvider(logger, true)));
+        loggingBuilder.Services.AddSingleton<ILoggerProvider>(_ => new MoonlitSerilogLoggerProvider(logger, true));
 
         return loggingBuilder;
     }

@@ -115,14 +115,16 @@ public class LoggingTests
     [Fact]
     public void Rules_DisposingTheServiceProviderDisposesTheSinks()
     {
-        var services = new ServiceCollection().AddLogging(b => b.AddMoonlitSerilog("shop", "Dev", ctx => ctx.Configuration.WriteTo.Sink(_sink)));
+        var second = new EventSink();
+        var services = new ServiceCollection().AddLogging(b => b.AddMoonlitSerilog("shop", "Dev", ctx => ctx.Configuration.WriteTo.Sink(_sink)))
+            .AddLogging(b => b.AddMoonlitSerilog("shop", "Dev", ctx => ctx.Configuration.WriteTo.Sink(second)));
         using (var provider = services.BuildServiceProvider())
         {
             provider.GetRequiredService<ILogger<LoggingTests>>();
-            Assert.False(_sink.Disposed);
+            Assert.False(_sink.Disposed || second.Disposed);
         }
 
-        Assert.True(_sink.Disposed);
+        Assert.True(_sink.Disposed && second.Disposed);
     }
 
     private class OrderContext : LoggingContext
