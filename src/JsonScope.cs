@@ -27,8 +27,8 @@ internal class JsonScope : IEnumerable<KeyValuePair<string, object?>>
         {
             // Any other state is round-tripped through JSON to read its public properties; values
             // come back as JsonElement, not as the original types.
-            var schemaData = JsonSerializer.Deserialize<Dictionary<string, object?>>(JsonSerializer.Serialize(state))!;
-            foreach (KeyValuePair<string, object?> pair in schemaData)
+            var properties = JsonSerializer.Deserialize<Dictionary<string, object?>>(JsonSerializer.Serialize(state))!;
+            foreach (KeyValuePair<string, object?> pair in properties)
             {
                 _attrs.Add(new KeyValuePair<string, object?>($"${pair.Key}", pair.Value));
             }
