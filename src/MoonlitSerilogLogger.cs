@@ -36,7 +36,7 @@ internal class MoonlitSerilogLogger : ILogger
     /// </summary>
     public IDisposable BeginScope<TState>(TState state) where TState : notnull
     {
-        if (_knownTypes.GetOrAdd(typeof(TState), Create))
+        if (_knownTypes.GetOrAdd(typeof(TState), OpensScope))
         {
             return _loggerImpl.BeginScope(new JsonScope(state))!;
         }
@@ -44,14 +44,14 @@ internal class MoonlitSerilogLogger : ILogger
         return new NullDisposable();
     }
 
-    private bool Create(Type arg)
+    private bool OpensScope(Type stateType)
     {
-        if (typeof(LoggingContext).IsAssignableFrom(arg))
+        if (typeof(LoggingContext).IsAssignableFrom(stateType))
         {
             return true;
         }
 
-        if (arg.GetTypeInfo().GetCustomAttributes(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute))
+        if (stateType.GetTypeInfo().GetCustomAttributes(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute))
             .Any())
         {
             return true;
