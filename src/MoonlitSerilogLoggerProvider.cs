@@ -24,16 +24,16 @@ internal class MoonlitSerilogLoggerProvider : SerilogLoggerProvider, ILoggerProv
         var scopeValues = new Dictionary<string, object?>();
 
         // Copied to a list first because the loop reads properties of the event being enriched.
-        foreach (var kvs in logEvent.Properties.ToList())
+        foreach (var property in logEvent.Properties.ToList())
         {
-            if (kvs.Key.StartsWith("$"))
+            if (property.Key.StartsWith("$"))
             {
                 // Only scalar values are kept; structured or sequence values under a "$" key are
                 // left out of Scope.
-                if (kvs.Value is ScalarValue scalarValue)
+                if (property.Value is ScalarValue scalarValue)
                 {
                     // The leading "$" is stripped, so "$OrderId" becomes "OrderId" in the JSON.
-                    scopeValues[kvs.Key[1..]] = scalarValue.Value;
+                    scopeValues[property.Key[1..]] = scalarValue.Value;
                 }
             }
         }
