@@ -45,8 +45,7 @@ internal class MoonlitSerilogLoggerProvider : SerilogLoggerProvider, ILoggerProv
 
         // Scope is always added, as "{}" when no scope values exist, so the template always has a
         // value for it.
-        var scopeProp = new ScalarValue(JsonSerializer.Serialize(scopeValues));
         logEvent.AddOrUpdateProperty(
-            new LogEventProperty("Scope", scopeProp));
+            new LogEventProperty("Scope", new ScalarValue(JsonSerializer.Serialize(scopeValues))));
     }
 }
